@@ -1,0 +1,30 @@
+using Fenrivia.SmartDownloader.Concurrent;
+using Fenrivia.SmartDownloader.Services;
+
+namespace Fenrivia.SmartDownloader.Tasks
+{
+    internal class UnzipScheduler : ConcurrentSchedulerBase<UnzipTask>
+    {
+        internal UnzipScheduler(int taskCapacity) : base(taskCapacity)
+        {
+        }
+
+        /// <summary>
+        /// A null task yields a null awaitable instead of throwing.
+        /// </summary>
+        internal override AwaitableBase OnNext(int threadIndex, UnzipTask task)
+        {
+            return task?.UnzipAndSaveAsync();
+        }
+
+        //해제완료
+        internal override void OnComplete(int threadIndex, UnzipTask task)
+        {
+            ProgressService.Instance.IncrementUnzip();
+        }
+
+        internal override void OnAllComplete()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+using RuntimePlatform = UnityEngine.RuntimePlatform;
+
+namespace Fenrivia.SmartDownloader.Util
+{
+    internal static class PlatformUtil
+    {
+        public static bool IsAndroidPlatform()
+        {
+            return Application.platform == RuntimePlatform.Android;
+        }
+    }
+}

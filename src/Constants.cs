@@ -1,4 +1,4 @@
-using FromSdkVersion = Fenrivia.SmartDownloader.Attributes.FromSdkVersion;
+using FromSdkVersion = Fenrivia.SmartDownloader.Attributes.FromSdkVersionAttribute;
 using Version = Fenrivia.SmartDownloader.Constant.SdkVersionEnum;
 
 namespace Fenrivia.SmartDownloader

@@ -51,6 +51,7 @@ namespace Fenrivia.SmartDownloader
         internal string ApiServerUrl { get; set; } = "https://api-smartdl.example";
         internal string LogNCrashStatAppkey { get; set; } = "YOUR_LOGNCRASH_STAT_APPKEY";
         internal string LogNCrashDebugAppkey { get; set; } = "YOUR_LOGNCRASH_DEBUG_APPKEY";
+        internal string LogNCrashUrl { get; set; } = Constant.Constants.LOG_N_CRASH_URL;
 
         /// <summary>
         /// Each key is a normalised path. The value turns true once some file has matched it, and

@@ -23,7 +23,7 @@ namespace Fenrivia.SmartDownloader
         {
             Injector.Instance.RegisterInstance<IDeviceInfoCollector, DeviceInfoCollector>(new DeviceInfoCollector());
             // StatisticsService is registered as a type resolved as a singleton.
-            Injector.Instance.RegisterType<StatisticsService>(ResolveType.Singleton);
+            Injector.Instance.RegisterType<StatisticsService>(ResolveType.SINGLETON);
             Injector.Instance.RegisterInstance<IClock>(new UnityClock());
             Injector.Instance.RegisterInstance<IPlatformTimeout>(new DefaultTimeout(config));
         }

@@ -11,14 +11,14 @@ namespace Fenrivia.SmartDownloader
         //----------------------------------------------------------------------
         //  private/internal fields
         //----------------------------------------------------------------------
-        internal ResultCode ResultCode { get; set; } = ResultCode.Unknown;
+        internal ResultCode ResultCode { get; set; } = ResultCode.UNKNOWN;
         internal string Message { get; set; } = null;
         internal Dictionary<string, object> ExtraData { get; set; } = null;
         /// <summary>
         /// Both Ok and OkNoDiff count as success, so callers checking IsSuccess cannot tell whether
         /// anything changed.
         /// </summary>
-        internal bool IsSuccess => ResultCode == ResultCode.Ok || ResultCode == ResultCode.OkNoDiff;
+        internal bool IsSuccess => ResultCode == ResultCode.SUCCESS || ResultCode == ResultCode.SUCCESS_NO_DIFFERENCE;
 
         public InternalResult() { }
 

@@ -27,6 +27,17 @@ namespace Fenrivia.SmartDownloader {
         }
 
 
+        public InternalResult(ResultCode code, string message)
+        {
+            this.ResultCode = code;
+            Message = message;
+        }
+
+        public InternalResult(ResultCode code)
+        {
+            this.ResultCode = code;
+        }
+
         /// <summary>
         /// Message stays null when built through this overload.
         /// </summary>

@@ -111,7 +111,7 @@ namespace Fenrivia.SmartDownloader
         // ユーザーIDを設定する。
         public static void SetUserId(string userId)
         {
-            UserId.SetUserId(userId);
+            Network.UserId.SetUserId(userId);
         }
 
         public static void StopDownload()

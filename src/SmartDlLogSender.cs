@@ -1,3 +1,4 @@
+using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,7 +54,7 @@ namespace Fenrivia.SmartDownloader
                 return;
             }
 
-            StartCoroutine(SendLogsInternal(new LogNCrashSender(config.LogNCrashDebugAppkey, collector)));
+            StartCoroutine(SendLogsInternal(new LogNCrashSender(config.LogNCrashDebugAppkey, collector, config.LogNCrashUrl)));
 
             isStartSend = true;
         }

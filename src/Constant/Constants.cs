@@ -184,6 +184,12 @@ namespace Fenrivia.SmartDownloader.Constant {
         NETWORK,
     }
 
+    internal enum ResultType
+    {
+        Success = 0,
+        Fail,
+    }
+
     /// <summary>
     /// Fixed messages that go with result codes in results and logs.
     /// </summary>

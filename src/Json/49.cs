@@ -1,3 +1,4 @@
+using LitJson;
 using System;
 
 namespace Fenrivia.SmartDownloader.Json

@@ -1,3 +1,4 @@
+using LitJson;
 using System;
 using System.IO;
 using System.Collections.Generic;

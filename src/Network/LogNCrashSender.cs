@@ -1,3 +1,4 @@
+using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -15,15 +16,17 @@ namespace Fenrivia.SmartDownloader.Network
     {
         private readonly string appkey;
         private readonly IDeviceInfoCollector collector;
+        private readonly string logNCrashUrl;
         /// <summary>
         /// Applies to every request sent by this class, single or bulk.
         /// </summary>
         private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(40.0d);
 
-        public LogNCrashSender(string appkey, IDeviceInfoCollector collector)
+        public LogNCrashSender(string appkey, IDeviceInfoCollector collector, string logNCrashUrl)
         {
             this.appkey = appkey;
             this.collector = collector;
+            this.logNCrashUrl = logNCrashUrl;
         }
 
         /// <summary>
@@ -71,11 +74,11 @@ namespace Fenrivia.SmartDownloader.Network
 
         public void SendAsync(LogObject logObject, Action onComplete = null)
         {
-            var url = UrlUtil.Combine("https://api-logncrash.cloud.fenrivia.com", "/v2/log");
+            var url = UrlUtil.Combine(logNCrashUrl, "/v2/log");
             logObject = ProcessLogObject(logObject);
             var postData = Encoding.UTF8.GetBytes(logObject.CustomFields.ToJson());
 
-            var restApi = new RestApi(url);
+            var restApi = new Rest.RestApi(url);
             restApi.SetTimeout(TIMEOUT);
             restApi.Post(postData, (_) =>
             {
@@ -88,7 +91,7 @@ namespace Fenrivia.SmartDownloader.Network
         /// </summary>
         public void SendBulkAsync(MonoBehaviour monoBehaviour, IEnumerable<LogObject> logObjects)
         {
-            var url = UrlUtil.Combine("https://api-logncrash.cloud.fenrivia.com", "/v2/log");
+            var url = UrlUtil.Combine(logNCrashUrl, "/v2/log");
 
             var list = new List<JsonData>();
             int index = 1;
@@ -102,7 +105,7 @@ namespace Fenrivia.SmartDownloader.Network
             var jsonPostData = JsonMapper.ToJson(list);
             var postData = Encoding.UTF8.GetBytes(jsonPostData);
 
-            var restApi = new RestApi(url);
+            var restApi = new Rest.RestApi(url);
             restApi.SetTimeout(TIMEOUT);
             restApi.Post(monoBehaviour, postData, null);
         }

@@ -212,7 +212,7 @@ namespace Fenrivia.SmartDownloader.Network
                                       $"TimeoutInfo : {timeout}");
             SmartDlLogSender.EnqueueErrorLog(
                 tag: TAG,
-                message: FailToDownloadFilePrefix(Url.ToUrl()),
+                body: FailToDownloadFilePrefix(Url.ToUrl()),
                 customFields: new Dictionary<string, string>
                 {
                     { "url", Url.ToUrl() },

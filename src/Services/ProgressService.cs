@@ -47,6 +47,8 @@ namespace Fenrivia.SmartDownloader.Services
 
         public int CompletedFileCount { get; private set; }
 
+        public int CompletedUnzipCount { get; private set; }
+
         public int TotalRetryCount { get; private set; }
 
         public int TotalReadTimeoutRetryCount { get; private set; }
@@ -98,6 +100,7 @@ namespace Fenrivia.SmartDownloader.Services
             currentDownloadBytes = 0;
 
             CompletedFileCount = 0;
+            CompletedUnzipCount = 0;
             IsCompleted = false;
             FileDownInfoMap = new Dictionary<int, DownloadFileInfo>();
             TotalWillDownloadFileCount = 0;
@@ -181,6 +184,11 @@ namespace Fenrivia.SmartDownloader.Services
         public void IncrementDownload()
         {
             CompletedFileCount++;
+        }
+
+        public void IncrementUnzip()
+        {
+            CompletedUnzipCount++;
         }
 
         public void Complete()

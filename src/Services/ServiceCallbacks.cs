@@ -21,7 +21,7 @@ namespace Fenrivia.SmartDownloader.Services
             if (!apiResult.IsValid)
             {
                 SmartDlLogger.Debug($"Invalid API Result : {apiResult}");
-                callback?.Invoke(new DownloadResult(ResultCode.ErrorRequestApi, false, Constant.ResultMessage.InvalidApiResponse));
+                callback?.Invoke(new DownloadResult(ResultCode.ERROR_REQUEST_API, false, Constant.ResultMessage.INVALID_RESPONSE_API));
                 return;
             }
 
@@ -30,13 +30,13 @@ namespace Fenrivia.SmartDownloader.Services
             StatisticsService.Instance.SetUserRelationKey(apiResult.RelationKey);
             var service = new MetafileService(apiResult.CdnUrl, downPath, config);
 
-            service.RequestDownloadMetaFile((result, cdnUrl) =>
+            service.RequestDownloadMetafile((result, cdnUrl) =>
             {
                 if (!result.IsSuccess)
                 {
                     // Falls back to ParseError when the failure carries no message, so the
                     // callback always gets a non-empty message.
-                    var message = string.IsNullOrEmpty(result.Message) ? Constant.ResultMessage.ParseError : result.Message;
+                    var message = string.IsNullOrEmpty(result.Message) ? Constant.ResultMessage.METAFILE_PARSE_ERROR : result.Message;
                     callback?.Invoke(new DownloadResult(result.ResultCode, false, message));
                     return;
                 }
@@ -58,7 +58,7 @@ namespace Fenrivia.SmartDownloader.Services
             if (response.PatchFileCount == 0)
             {
                 ProgressService.Instance.Complete();
-                callback?.Invoke(new DownloadResult(ResultCode.OkNoDiff, true, Constant.ResultMessage.SuccessNoDiff));
+                callback?.Invoke(new DownloadResult(ResultCode.SUCCESS_NO_DIFFERENCE, true, Constant.ResultMessage.SUCCESS_NO_DIFF));
                 return;
             }
 
@@ -81,11 +81,12 @@ namespace Fenrivia.SmartDownloader.Services
                 ProgressService.Instance.Complete();
             }
 
+            NativeManager.GetAvailableDiskSpace(downPath, out long availableDiskSpace);
             SmartDlLogSender.EnqueueDebug(Tag, "Start download", new System.Collections.Generic.Dictionary<string, string>
             {
                 [Constants.DebugLogKey.TotalWillDownloadFileCount] = patchInfoList.Count.ToString(),
                 [Constants.DebugLogKey.TotalWillDownloadBytes] = ProgressService.Instance.TotalWillDownloadBytes.ToString(),
-                [Constants.DebugLogKey.AvailableDiskSpace] = NativeManager.GetAvailableDiskSpace(downPath).ToString(),
+                [Constants.DebugLogKey.AvailableDiskSpace] = availableDiskSpace.ToString(),
             });
 
             DownloadService.Instance.StartDownload(cdnUrl, downPath, config, response, callback);

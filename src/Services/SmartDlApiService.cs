@@ -29,7 +29,7 @@ namespace Fenrivia.SmartDownloader.Services
             // measured interval, failures included.
             StatisticsService.Instance.PartialElapsedTimeInfo.Start(PartialElapsedTimeType.SMART_DL_API_REQUEST);
 
-            var api = new RestApi(ApiServerUrl.Of(config.ApiServerUrl, appkey, serviceName));
+            var api = new RestApi(Constant.ApiServerUrl.Of(config.ApiServerUrl, appkey, serviceName));
             api.Get(result =>
             {
                 SmartDlLogger.Trace(() => "API Response : " + (result.Data == null ? "null" : Encoding.UTF8.GetString(result.Data)));

@@ -149,7 +149,7 @@ namespace Fenrivia.SmartDownloader.Services
             {
                 if (!result.IsSuccess)
                 {
-                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isSuccess: false, result.Message));
+                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isCompleted: false, result.Message));
                     return;
                 }
 
@@ -166,7 +166,7 @@ namespace Fenrivia.SmartDownloader.Services
             if (!apiResult.IsValid)
             {
                 SmartDlLogger.Debug($"Invalid API Result : {apiResult}");
-                resultCallback?.Invoke(new DownloadResult(ResultCode.ERROR_REQUEST_API, isSuccess: false, ResultMessage.INVALID_RESPONSE_API));
+                resultCallback?.Invoke(new DownloadResult(ResultCode.ERROR_REQUEST_API, isCompleted: false, ResultMessage.INVALID_RESPONSE_API));
                 return;
             }
 
@@ -179,7 +179,7 @@ namespace Fenrivia.SmartDownloader.Services
                 if (!result.IsSuccess)
                 {
                     var message = !string.IsNullOrEmpty(result.Message) ? result.Message : ResultMessage.METAFILE_PARSE_ERROR;
-                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isSuccess: false, message));
+                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isCompleted: false, message));
                     return;
                 }
 
@@ -201,7 +201,7 @@ namespace Fenrivia.SmartDownloader.Services
                 if (!result.IsSuccess)
                 {
                     var message = !string.IsNullOrEmpty(result.Message) ? result.Message : ResultMessage.METAFILE_PARSE_ERROR;
-                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isSuccess: false, message));
+                    resultCallback?.Invoke(new DownloadResult(result.ResultCode, isCompleted: false, message));
                     return;
                 }
 
@@ -218,7 +218,7 @@ namespace Fenrivia.SmartDownloader.Services
             {
                 ProgressService.Instance.Complete();
 
-                resultCallback?.Invoke(new DownloadResult(ResultCode.SUCCESS_NO_DIFFERENCE, isSuccess: true, ResultMessage.SUCCESS_NO_DIFF));
+                resultCallback?.Invoke(new DownloadResult(ResultCode.SUCCESS_NO_DIFFERENCE, isCompleted: true, ResultMessage.SUCCESS_NO_DIFF));
                 return;
             }
 
@@ -242,7 +242,7 @@ namespace Fenrivia.SmartDownloader.Services
             if (state == State.CHECKING)
             {
                 cacheData.metafileResponse = response;
-                resultCallback?.Invoke(new DownloadResult(ResultCode.SUCCESS, isSuccess: true, ResultMessage.SUCCESS_DOWNLOAD_INFO_CHECKED));
+                resultCallback?.Invoke(new DownloadResult(ResultCode.SUCCESS, isCompleted: true, ResultMessage.SUCCESS_DOWNLOAD_INFO_CHECKED));
                 return;
             }
 
@@ -286,7 +286,7 @@ namespace Fenrivia.SmartDownloader.Services
                     case ResultCode.SUCCESS_NO_DIFFERENCE:
                     case ResultCode.ERROR_CHANGE_METAFILE:
                     case ResultCode.USER_CANCEL:
-                    case ResultCode.USER_LOW_STORAGE:
+                    case ResultCode.ERROR_ENOUGH_DISK_SPACE:
                         Dispatcher.Instance.Dispose();
                         DownloadService.Instance.StopDownload();
                         ClearCacheData();
@@ -320,7 +320,7 @@ namespace Fenrivia.SmartDownloader.Services
             DownloadService.Instance.StopDownload();
             // Goes through the wrapper, so USER_CANCEL clears state there too; the clear below
             // repeats it.
-            resultCallback?.Invoke(new DownloadResult(ResultCode.USER_CANCEL, isSuccess: false, ResultMessage.USER_CANCEL));
+            resultCallback?.Invoke(new DownloadResult(ResultCode.USER_CANCEL, isCompleted: false, ResultMessage.USER_CANCEL));
             ClearCacheData();
         }
 
@@ -331,12 +331,12 @@ namespace Fenrivia.SmartDownloader.Services
         }
 
         /// <summary>
-        /// Maps the older CheckOption flags onto the newer settings; UNKNOWN leaves whatever the
+        /// Maps the older CheckOption flags onto the newer settings; DEFAULT leaves whatever the
         /// newer settings already hold.
         /// </summary>
         private void ApplyDeprecatedAPI(DownloadConfig config)
         {
-            if (config.CheckOption == PatchCheckOption.UNKNOWN)
+            if (config.CheckOption == PatchCheckOption.DEFAULT)
             {
                 return;
             }

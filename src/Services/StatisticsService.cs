@@ -1,3 +1,4 @@
+using LitJson;
 using System.Collections.Generic;
 using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.DeviceInfo;
@@ -156,14 +157,16 @@ namespace Fenrivia.SmartDownloader.Services
             }
 
             string appkey = "YOUR_LOG_APPKEY";
+            string logNCrashUrl = Constant.Constants.LOG_N_CRASH_URL;
             if (config != null)
             {
                 appkey = config.LogNCrashStatAppkey;
+                logNCrashUrl = config.LogNCrashUrl;
             }
 
-            var reporter = new LogNCrashSender(appkey, collector);
+            var reporter = new LogNCrashSender(appkey, collector, logNCrashUrl);
             string body = CreateLogBody(result);
-            var log = new LogObject(type: LogNCrashLogType.STATISTICS)
+            var log = new LogObject(logType: LogNCrashLogType.STATISTICS)
             {
                 Level = LogNCrashLogLevel.NOTHING,
                 Body = body,

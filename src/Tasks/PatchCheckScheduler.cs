@@ -61,7 +61,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
 
         public override void OnCancel() {
             // On cancel the response carries nulls and a count of -1.
-            var metafileResponse = new MetafileResponse(projectName: null, exposeDateTime: null, fileTotalCount: -1, fileInfoList: null);
+            var metafileResponse = new MetafileResponse(projectName: null, publishDate: null, totalFileCount: -1, patchInfoList: null);
             callback?.Invoke(new InternalResult<MetafileResponse>(ResultCode.ERROR_PATCH_CHECK, metafileResponse));
         }
     }

@@ -6,7 +6,6 @@ using Fenrivia.SmartDownloader.Metafile;
 using Fenrivia.SmartDownloader.Platform;
 using Fenrivia.SmartDownloader.Services;
 using Fenrivia.SmartDownloader.Util;
-using Fenrivia.SmartDownloader.Update;
 
 namespace Fenrivia.SmartDownloader.Tasks {
     /// <summary>

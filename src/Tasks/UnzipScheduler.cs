@@ -12,18 +12,18 @@ namespace Fenrivia.SmartDownloader.Tasks
         /// <summary>
         /// A null task yields a null awaitable instead of throwing.
         /// </summary>
-        internal override AwaitableBase OnNext(int threadIndex, UnzipTask task)
+        public override AwaitableBase OnNext(int threadIndex, UnzipTask task)
         {
             return task?.UnzipAndSaveAsync();
         }
 
         //해제완료
-        internal override void OnComplete(int threadIndex, UnzipTask task)
+        public override void OnComplete(int threadIndex, UnzipTask task)
         {
             ProgressService.Instance.IncrementUnzip();
         }
 
-        internal override void OnAllComplete()
+        public override void OnAllComplete()
         {
         }
     }

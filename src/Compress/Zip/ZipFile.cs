@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Fenrivia.SmartDownloader.Compress.Zlib;
+using System.IO.Compression;
+using Fenrivia.SmartDownloader.ThirdParty.Compress.Zip;
 
 namespace Fenrivia.SmartDownloader.Compress.Zip
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Fenrivia.SmartDownloader.DeviceInfo.Platform;
 
 namespace Fenrivia.SmartDownloader.DeviceInfo.Native
 {
@@ -50,11 +49,12 @@ namespace Fenrivia.SmartDownloader.DeviceInfo.Native
             get { return IosNativeBridge.GetMobileCarrier(); }
         }
 
-        public long GetAvailableDiskSpace(string path)
+        public IntPtr GetAvailableDiskSpace(string path, out long availableDiskSpace)
         {
             // The native count is unsigned; this unchecked cast would turn any value above
             // long.MaxValue negative.
-            return (long)IosNativeBridge.GetAvailableFreeSpace(path);
+            availableDiskSpace = (long)IosNativeBridge.GetAvailableFreeSpace(path);
+            return IntPtr.Zero;
         }
 
         public bool CanDownloadToDisk(string path, long totalWillDownloadBytes)

@@ -99,11 +99,12 @@ namespace Fenrivia.SmartDownloader.DeviceInfo.Native {
 		public IntPtr MobileCountry => IntPtr.Zero;
 		public IntPtr MobileCarrier => IntPtr.Zero;
 
-        public long GetAvailableDiskSpace(string path)
+        public IntPtr GetAvailableDiskSpace(string path, out long availableDiskSpace)
         {
 			// The native unsigned count is cast to long. A value above long.MaxValue would come
 			// out negative.
-			return (long)CallBridge<ulong>("GetAvailableFreeSpace", new object[] { path });
+			availableDiskSpace = (long)CallBridge<ulong>("GetAvailableFreeSpace", new object[] { path });
+			return IntPtr.Zero;
         }
 
         public bool CanDownloadToDisk(string path, long totalWillDownloadBytes)

@@ -20,7 +20,7 @@ namespace Fenrivia.SmartDownloader.Models.Network
         {
             return new DownloadUpdateResult
             {
-                Code    = isReceiveDownload ? DownloadUpdateResultCode.DOWNLOADING_AND_HOPE : DownloadUpdateResultCode.DOWNLOADING,
+                Code    = isReceiveDownload ? DownloadUpdateResultCode.DOWNLOADING_AND_RECEIVED : DownloadUpdateResultCode.DOWNLOADING_AND_NOT_RECEIVED,
                 IsSuccess = true,
                 Error   = null,
             };

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Fenrivia.SmartDownloader.ThirdParty.Compress.Zlib;
+using System.IO.Compression;
 
 namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip {
     /// <summary>

@@ -140,8 +140,9 @@ namespace Fenrivia.SmartDownloader.Services
             smartDlLogInfo["resultCode"] = ((int)result.Code).ToString();
             smartDlLogInfo["partialElapsedTimeStatus"] = PartialElapsedTimeInfo.ToString();
 
-            // A speed from an earlier point would be misleading on a failed run, so it is dropped.
-            if (!isSuccess)
+            // A speed from an earlier point would be misleading on a failed run, so it is dropped
+            // (LitJson's Remove throws for a key that is not there).
+            if (!isSuccess && smartDlLogInfo.ContainsKey("doubleDownloadSpeed"))
             {
                 smartDlLogInfo.Remove("doubleDownloadSpeed");
             }

@@ -38,7 +38,7 @@ namespace UnityEngine
             {
                 if (!behaviour.IsDestroyed)
                 {
-                    behaviour.Invoke("Update");
+                    Guard(() => behaviour.Invoke("Update"));
                 }
             }
 
@@ -46,7 +46,7 @@ namespace UnityEngine
             {
                 if (!coroutine.IsFinished && !coroutine.Owner.IsDestroyed && !coroutine.SteppedThisFrame)
                 {
-                    coroutine.Step();
+                    Guard(coroutine.Step, () => coroutine.IsFinished = true);
                 }
             }
 
@@ -54,6 +54,20 @@ namespace UnityEngine
             {
                 Behaviours.RemoveAll(b => b.IsDestroyed);
                 Coroutines.RemoveAll(c => c.IsFinished || c.Owner.IsDestroyed);
+            }
+        }
+
+        /// <summary>As in the engine, an exception ends only the call that threw (and its coroutine) and goes to the log.</summary>
+        internal static void Guard(Action call, Action onException = null)
+        {
+            try
+            {
+                call();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine((e as TargetInvocationException)?.InnerException ?? e);
+                onException?.Invoke();
             }
         }
 
@@ -161,7 +175,7 @@ namespace UnityEngine
                 EngineLoop.Coroutines.Add(coroutine);
             }
 
-            coroutine.Step();
+            EngineLoop.Guard(coroutine.Step, () => coroutine.IsFinished = true);
             return coroutine;
         }
 

@@ -187,7 +187,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls an engine message (Update, OnApplicationPause) that the component declares, public or not.</summary>
+        /// <summary>Calls an engine message (Update) that the component declares, public or not.</summary>
         internal void Invoke(string message, params object[] args)
         {
             var method = GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

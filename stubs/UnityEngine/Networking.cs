@@ -22,7 +22,7 @@ namespace UnityEngine.Networking
         private readonly ConcurrentQueue<byte[]> chunks = new ConcurrentQueue<byte[]>();
         private CancellationTokenSource cancellation;
         private volatile bool transferEnded;
-        private int receivedStatus;
+        private volatile int receivedStatus;
         private long receivedLength = -1;
         private string transferError;
         private bool lengthHandedOn;

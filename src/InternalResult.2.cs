@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Fenrivia.SmartDownloader
 {
     /// <summary>
-    /// Result carrier passed between internal steps; ResultCode starts as Unknown, which IsSuccess
+    /// Result carrier passed between internal steps; ResultCode starts as UNKNOWN, which IsSuccess
     /// treats as failure.
     /// </summary>
     internal class InternalResult
@@ -15,7 +15,7 @@ namespace Fenrivia.SmartDownloader
         internal string Message { get; set; } = null;
         internal Dictionary<string, object> ExtraData { get; set; } = null;
         /// <summary>
-        /// Both Ok and OkNoDiff count as success, so callers checking IsSuccess cannot tell whether
+        /// Both SUCCESS and SUCCESS_NO_DIFFERENCE count as success, so callers checking IsSuccess cannot tell whether
         /// anything changed.
         /// </summary>
         internal bool IsSuccess => ResultCode == ResultCode.SUCCESS || ResultCode == ResultCode.SUCCESS_NO_DIFFERENCE;

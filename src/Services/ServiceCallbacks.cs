@@ -12,7 +12,7 @@ namespace Fenrivia.SmartDownloader.Services
         private static readonly string Tag = typeof(ServiceCallbacks).Name;
 
         /// <summary>
-        /// Entry point after the service-info call: an invalid result ends with ErrorRequestApi;
+        /// Entry point after the service-info call: an invalid result ends with ERROR_REQUEST_API;
         /// otherwise the relation key is recorded and the metafile is requested from the returned
         /// CDN.
         /// </summary>
@@ -34,7 +34,7 @@ namespace Fenrivia.SmartDownloader.Services
             {
                 if (!result.IsSuccess)
                 {
-                    // Falls back to ParseError when the failure carries no message, so the
+                    // Falls back to METAFILE_PARSE_ERROR when the failure carries no message, so the
                     // callback always gets a non-empty message.
                     var message = string.IsNullOrEmpty(result.Message) ? Constant.ResultMessage.METAFILE_PARSE_ERROR : result.Message;
                     callback?.Invoke(new DownloadResult(result.ResultCode, false, message));
@@ -53,7 +53,7 @@ namespace Fenrivia.SmartDownloader.Services
         {
             SmartDlLogger.Debug($"Update patch list count is {response.PatchFileCount}");
 
-            // Nothing changed: progress is completed and the caller gets OkNoDiff with success
+            // Nothing changed: progress is completed and the caller gets SUCCESS_NO_DIFFERENCE with success
             // true, and no download starts.
             if (response.PatchFileCount == 0)
             {

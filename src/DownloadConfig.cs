@@ -104,7 +104,8 @@ namespace Fenrivia.SmartDownloader
                 return true;
             }
 
-            string path = rootpath + "/" + filename;
+            // A rootpath of "/" is the project's top, as in PathUtil, so "top.txt" gives "/top.txt".
+            string path = (rootpath.Equals("/") ? "" : rootpath) + "/" + filename;
             foreach (KeyValuePair<string, bool> keyValuePair in specifyPaths)
             {
                 string specifyPath = keyValuePair.Key;

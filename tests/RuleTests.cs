@@ -84,11 +84,13 @@ namespace Fenrivia.SmartDownloader.Tests
 
             config.AddSpecifyPath("Data\\");
             config.AddSpecifyPath("/top/x.bin");
+            config.AddSpecifyPath("/top.txt");
             Assert.True(config.IsSpecifyFileNotFound);
             Assert.False(config.IsDownloadFile("/database", "x.bin"));
             Assert.True(config.IsDownloadFile("/data/deeper", "x.bin"));
             Assert.True(config.IsDownloadFile("/top", "x.bin"));
             Assert.False(config.IsDownloadFile("/top", "x.bin2"));
+            Assert.True(config.IsDownloadFile("/", "top.txt"));
             Assert.False(config.IsSpecifyFileNotFound);
         }
 

@@ -47,10 +47,7 @@ namespace Fenrivia.SmartDownloader
 
             // Registered on every call, so the timeout instance always reflects the config passed
             // to this call.
-            Injector.Instance.RegisterInstance<IDeviceInfoCollector, DeviceInfoCollector>(new DeviceInfoCollector());
-            Injector.Instance.RegisterType<StatisticsService>(ResolveType.SINGLETON);
-            Injector.Instance.RegisterInstance<IClock>(new UnityClock());
-            Injector.Instance.RegisterInstance<IPlatformTimeout>(new DefaultTimeout(config));
+            DownloaderInjectModule.Instance.Register(config);
 
             SmartDlService.Instance.CheckDownload(appkey, serviceName, downPath, config,
                 (result =>
@@ -96,10 +93,7 @@ namespace Fenrivia.SmartDownloader
                 throw new System.ArgumentException("downPath MUST not null or empty!");
             }
             
-            Injector.Instance.RegisterInstance<IDeviceInfoCollector, DeviceInfoCollector>(new DeviceInfoCollector());
-            Injector.Instance.RegisterType<StatisticsService>(ResolveType.SINGLETON);
-            Injector.Instance.RegisterInstance<IClock>(new UnityClock());
-            Injector.Instance.RegisterInstance<IPlatformTimeout>(new DefaultTimeout(config));
+            DownloaderInjectModule.Instance.Register(config);
 
             SmartDlService.Instance.StartDownload(appkey, serviceName, downPath, config,
                 result =>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.DeviceInfo;
@@ -57,6 +58,90 @@ namespace Fenrivia.SmartDownloader.Tests
             Assert.True(timeout.IsExpired);
         }
 
+        /// <summary>A request whose received bytes and cut connection the test sets; a send starts it empty.</summary>
+        private class CutRequest : TimeoutRequestBase
+        {
+            public long Bytes;
+            public bool Cut;
+
+            public CutRequest() : base(new DownloadUrl(new CdnUrl("http://main", "http://sub"), "Game", "/", "x.bin"), new Timeouts(), 1)
+            {
+            }
+
+            public override void Dispose()
+            {
+            }
+
+            public override int StatusCode => 200;
+            public override float Progress => 0.5f;
+            public override long DownloadedBytes => Bytes;
+            public override string Path => "no-such-file";
+            protected override bool IsSuccessDownload => false;
+            protected override bool IsDoneDownload => Cut;
+            protected override string ErrorDownload => "connection cut";
+            protected override ResultCode? ErrorCodeWhenDownload { get; set; }
+
+            protected override bool SendRequest(string url)
+            {
+                Bytes = 0;
+                Cut = false;
+                return true;
+            }
+        }
+
+        [Fact]
+        public void TimeoutRequest_AResentAttemptConnectsAndReadsAfresh()
+        {
+            var clock = new FakeClock();
+            Injector.Instance.RegisterInstance<IClock>(clock);
+            var request = new CutRequest();
+            Assert.True(request.Send());
+            clock.CurrentTime = 1;
+            request.Bytes = 5000;
+            Assert.Equal(DownloadUpdateResultCode.DOWNLOADING_AND_RECEIVED, request.Update().Code);
+            request.Cut = true;
+            Assert.Equal(DownloadUpdateResultCode.DOWNLOADING_AND_RESEND, request.Update().Code);
+
+            for (clock.CurrentTime = 2; clock.CurrentTime < 20; clock.CurrentTime++)
+            {
+                request.Bytes += 100;
+                Assert.Equal(DownloadUpdateResultCode.DOWNLOADING_AND_RECEIVED, request.Update().Code);
+            }
+        }
+
+        [Fact]
+        public void ZipFile_ExtractsEveryEntryIntoItsFolder()
+        {
+            var archive = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(archive, System.IO.Compression.ZipArchiveMode.Create, true))
+            {
+                foreach (var name in new[] { "a.txt", "sub/b.txt" })
+                {
+                    using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+                    writer.Write("text of " + name);
+                }
+            }
+
+            var target = Path.Combine(Path.GetTempPath(), "smartdl-unzip-" + Guid.NewGuid().ToString("N"));
+            using (var zip = ThirdParty.Compress.Zip.ZipFile.Read(archive.ToArray()))
+            {
+                zip.ExtractToDirectory(Path.Combine(target, "third-party"));
+            }
+
+            using (var zip = Compress.Zip.ZipFile.Read(archive.ToArray()))
+            {
+                zip.ExtractToDirectory(Path.Combine(target, "compress"));
+            }
+
+            foreach (var folder in new[] { "third-party", "compress" })
+            {
+                Assert.Equal("text of a.txt", File.ReadAllText(Path.Combine(target, folder, "a.txt")));
+                Assert.Equal("text of sub/b.txt", File.ReadAllText(Path.Combine(target, folder, "sub/b.txt")));
+            }
+
+            Directory.Delete(target, true);
+        }
+
         [Fact]
         public void CdnUrl_FailsOverBetweenMainAndSub()
         {
@@ -81,6 +166,8 @@ namespace Fenrivia.SmartDownloader.Tests
         {
             var config = new DownloadConfig();
             Assert.True(config.IsDownloadFile("/any", "x.bin"));
+            config.AddSpecifyPath("/");
+            Assert.True(config.IsAllDownload);
 
             config.AddSpecifyPath("Data\\");
             config.AddSpecifyPath("/top/x.bin");

@@ -50,6 +50,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
 
         private void StopCoroutine()
         {
+            Dispatcher.Instance.OnApplicationPaused -= OnApplicationPause;
             if (coroutine != null)
             {
                 Dispatcher.Instance.StopCoroutine(coroutine);

@@ -14,6 +14,7 @@ namespace Fenrivia.SmartDownloader.Download
         //----------------------------------------------------------------------
         private DownloadService _service;
         private System.Action<DownloadResult> _callback;
+        private bool _isStopped;
         internal DownloadService Service
         {
             set => _service = value;
@@ -38,6 +39,8 @@ namespace Fenrivia.SmartDownloader.Download
                     () => { OnNextDownload(threadIndex); },
                     OnErrorDownload
                 );
+                // An error has stopped every thread and ended this scheduler.
+                if (_isStopped) return;
             }
 
             // The success callback fires once, because Dispose destroys this component before the
@@ -90,6 +93,7 @@ namespace Fenrivia.SmartDownloader.Download
         /// </summary>
         private void OnErrorDownload(ResultCode resultCode, string error)
         {
+            _isStopped = true;
             _service.StopDownload();
             _callback?.Invoke(new DownloadResult
             {

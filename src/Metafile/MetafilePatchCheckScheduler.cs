@@ -60,7 +60,7 @@ namespace Fenrivia.SmartDownloader.Metafile
 
                 // Size is checked first so that the CRC is computed only over files of the right
                 // length.
-                using (var stream = new FileStream(path, FileMode.Open))
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     var localLength = stream.Length;
 

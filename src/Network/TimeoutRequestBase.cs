@@ -89,6 +89,7 @@ namespace Fenrivia.SmartDownloader.Network
             if (resendCount > 0)
             {
                 isSending = false;
+                prevDownloadBytes = 0;
                 resendCount--;
                 Dispose();
                 if (File.Exists(Path))

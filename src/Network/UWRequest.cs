@@ -47,6 +47,7 @@ namespace Fenrivia.SmartDownloader.Network
         protected override bool SendRequest(string url)
         {
             innerException = null;
+            ErrorCodeWhenDownload = null;
             handler = new WriteFileDownloadHandler(url, Path, OnDownloadReceivedError);
             if (HasInnerException)
             {

@@ -74,7 +74,7 @@ namespace Fenrivia.SmartDownloader.Util
         /// </summary>
         public static int GetFileLength(string path)
         {
-            using (FileStream fileStream = new FileStream(path, FileMode.Open))
+            using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 fileStream.Seek(0, SeekOrigin.End);
                 return (int)fileStream.Position;

@@ -70,9 +70,8 @@ namespace Fenrivia.SmartDownloader.Util
 
             path = path.Replace("\\", "/");
             path = path.TrimEnd('/', ' ');
-            // Input made only of slashes or spaces is empty after trimming, so path[0] would throw
-            // here.
-            if (!path[0].Equals('/'))
+            // Input made only of slashes or spaces is empty after trimming and stays empty.
+            if (path.Length > 0 && !path[0].Equals('/'))
             {
                 path = path.Insert(0, "/");
             }

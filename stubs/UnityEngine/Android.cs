@@ -16,6 +16,8 @@ namespace UnityEngine
         public static IntPtr CallStaticObjectMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) => throw new PlatformNotSupportedException("Android only");
 
         public static string GetStringUTFChars(IntPtr str) => throw new PlatformNotSupportedException("Android only");
+
+        public static void DeleteLocalRef(IntPtr obj) => throw new PlatformNotSupportedException("Android only");
     }
 
     public static class AndroidJNIHelper

@@ -40,14 +40,14 @@ namespace Fenrivia.SmartDownloader.Compress.Zip
             public Stream DecompressStream(Stream zipFileStream)
             {
                 zipFileStream.Seek(_startPosition, SeekOrigin.Begin);
-                return new DeflateStream(zipFileStream, CompressionMode.Decompress);
+                return new DeflateStream(zipFileStream, CompressionMode.Decompress, true);
             }
 
             public Stream DecompressStream(ZipFile zipFile)
             {
                 var stream = zipFile._stream;
                 stream.Seek(_startPosition, SeekOrigin.Begin);
-                return new DeflateStream(stream, CompressionMode.Decompress);
+                return new DeflateStream(stream, CompressionMode.Decompress, true);
             }
         }
         private readonly Stream _stream;
@@ -120,9 +120,11 @@ namespace Fenrivia.SmartDownloader.Compress.Zip
                         return;
                     }
 
-                    // FileMode.Create overwrites existing files. Parent folders are not created,
-                    // so an entry under a missing folder fails.
-                    using (var fileStream = new FileStream(GetEntryPath(targetDirPath, entry.FileName),
+                    // FileMode.Create overwrites existing files. Missing parent folders are
+                    // created first.
+                    var entryPath = GetEntryPath(targetDirPath, entry.FileName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                    using (var fileStream = new FileStream(entryPath,
                         FileMode.Create))
                     {
                         using (var stream = entry.DecompressStream(_stream))

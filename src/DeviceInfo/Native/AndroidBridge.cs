@@ -58,6 +58,7 @@ namespace Fenrivia.SmartDownloader.DeviceInfo.Native
                 finally
                 {
                     AndroidJNIHelper.DeleteJNIArgArray(jParams, jArgs);
+                    AndroidJNI.DeleteLocalRef(jClass);
                 }
             }
 

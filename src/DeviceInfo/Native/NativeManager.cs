@@ -53,7 +53,10 @@ namespace Fenrivia.SmartDownloader.DeviceInfo.Native
 
             if (Application.platform == RuntimePlatform.Android)
             {
-                return AndroidJNI.GetStringUTFChars(ptr);
+                var text = AndroidJNI.GetStringUTFChars(ptr);
+                // The Java string is a local reference, released once it is read.
+                AndroidJNI.DeleteLocalRef(ptr);
+                return text;
             }
 
 			return Marshal.PtrToStringAnsi(ptr);

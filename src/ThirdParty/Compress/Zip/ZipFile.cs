@@ -63,7 +63,9 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip {
                         return;
                     }
 
-                    using (var fileStream = new FileStream(GetEntryPath(targetDirPath, entry.FileName), FileMode.Create)) {
+                    var entryPath = GetEntryPath(targetDirPath, entry.FileName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                    using (var fileStream = new FileStream(entryPath, FileMode.Create)) {
                         using (var stream = entry.DecompressStream(_stream)) {
                             int len;
                             while ((len = stream.Read(buffer, 0, buffer.Length)) > 0) {
@@ -165,13 +167,13 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip {
             /// </summary>
             public Stream DecompressStream(Stream zipFileStream) {
                 zipFileStream.Seek(StartPosition, SeekOrigin.Begin);
-                return new DeflateStream(zipFileStream, CompressionMode.Decompress);
+                return new DeflateStream(zipFileStream, CompressionMode.Decompress, true);
             }
 
             public Stream DecompressStream(ZipFile zipFile) {
                 var stream = zipFile._stream;
                 stream.Seek(StartPosition, SeekOrigin.Begin);
-                return new DeflateStream(stream, CompressionMode.Decompress);
+                return new DeflateStream(stream, CompressionMode.Decompress, true);
             }
         }
     }

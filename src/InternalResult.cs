@@ -1,55 +1,46 @@
-using System.Dynamic;
-using Fenrivia.SmartDownloader;
+using System.Collections.Generic;
 
-namespace Fenrivia.SmartDownloader {
+namespace Fenrivia.SmartDownloader
+{
     /// <summary>
-    /// Wraps an internal outcome with its code, optional message and payload. Success covers both
-    /// SUCCESS and SUCCESS_NO_DIFFERENCE.
+    /// Result carrier passed between internal steps; ResultCode starts as UNKNOWN, which IsSuccess
+    /// treats as failure.
     /// </summary>
-    internal class InternalResult<T>
+    internal class InternalResult
     {
+        //----------------------------------------------------------------------
+        //  private/internal fields
+        //----------------------------------------------------------------------
+        internal ResultCode ResultCode { get; set; } = ResultCode.UNKNOWN;
+        internal string Message { get; set; } = null;
+        internal Dictionary<string, object> ExtraData { get; set; } = null;
+        /// <summary>
+        /// Both SUCCESS and SUCCESS_NO_DIFFERENCE count as success, so callers checking IsSuccess cannot tell whether
+        /// anything changed.
+        /// </summary>
+        internal bool IsSuccess => ResultCode == ResultCode.SUCCESS || ResultCode == ResultCode.SUCCESS_NO_DIFFERENCE;
 
-        public string Message { get; }
-        public bool IsSuccess
-        {
-            get { return ResultCode == ResultCode.SUCCESS || ResultCode == ResultCode.SUCCESS_NO_DIFFERENCE; }
-        }
-
-        public T Result { get; }
-
-        public ResultCode ResultCode { get; } = ResultCode.UNKNOWN;
-
-        public InternalResult(ResultCode code, string message, T result)
-        {
-            this.ResultCode = code;
-            Message = message;
-            Result = result;
-        }
-
+        public InternalResult() { }
 
         public InternalResult(ResultCode code, string message)
         {
-            this.ResultCode = code;
+            ResultCode = code;
             Message = message;
         }
 
         public InternalResult(ResultCode code)
         {
-            this.ResultCode = code;
+            ResultCode = code;
         }
 
         /// <summary>
-        /// Message stays null when built through this overload.
+        /// Message is left out of this text, and ExtraData prints as its type name rather than its
+        /// entries.
         /// </summary>
-        public InternalResult(ResultCode code, T result)
-        {
-            this.ResultCode = code;
-            Result = result;
-        }
-
         public override string ToString()
         {
             return $"{nameof(ResultCode)}: {ResultCode}, " +
+                   $"{nameof(ExtraData)}: {ExtraData}, " +
                    $"{nameof(IsSuccess)}: {IsSuccess}";
         }
     }

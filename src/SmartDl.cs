@@ -146,7 +146,7 @@ namespace Fenrivia.SmartDownloader
         /// Authenticates, fetches the metafile, and reports true only when the patch list is empty,
         /// meaning nothing is left to download.
         /// </summary>
-        private static void __VerifyDownloadList(string appkey, string serviceName, string downPath, System.Action<bool> callback)
+        private static void VerifyDownloadList(string appkey, string serviceName, string downPath, System.Action<bool> callback)
         {
             SmartDlApiService.Instance.RequestApi(appkey, serviceName, DownloadConfig.Default,
                 result =>

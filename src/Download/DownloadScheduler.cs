@@ -35,7 +35,7 @@ namespace Fenrivia.SmartDownloader.Download
                 if (task == null || task.IsComplete) continue;
 
                 task.Update(
-                    bytes => { OnProgresDownloadBytes(threadIndex, bytes); },
+                    bytes => { OnProgressDownloadBytes(threadIndex, bytes); },
                     () => { OnNextDownload(threadIndex); },
                     OnErrorDownload
                 );
@@ -75,7 +75,7 @@ namespace Fenrivia.SmartDownloader.Download
             }
         }
 
-        private void OnProgresDownloadBytes(int threadIndex, long bytes)
+        private void OnProgressDownloadBytes(int threadIndex, long bytes)
         {
             // Zero or negative readings are ignored so a thread's last size is not reset while it
             // waits on a new request.

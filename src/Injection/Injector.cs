@@ -5,13 +5,13 @@ namespace Fenrivia.SmartDownloader.Injection
     internal class Injector
     {
         public static Injector Instance { get; } = new Injector();
-        private readonly Registeries registeries;
+        private readonly Registries registries;
         private readonly InstanceFactory instanceFactory;
 
         private Injector()
         {
-            registeries = new Registeries();
-            instanceFactory = new InstanceFactory(registeries);
+            registries = new Registries();
+            instanceFactory = new InstanceFactory(registries);
         }
 
         public void RegisterInstance<T>(T instance)
@@ -25,7 +25,7 @@ namespace Fenrivia.SmartDownloader.Injection
         /// </summary>
         public void RegisterInstance<TBase, TDerived>(TDerived instance) where TDerived : TBase
         {
-            registeries.Instances[typeof(TBase)] = instance;
+            registries.Instances[typeof(TBase)] = instance;
         }
 
         public void RegisterType<T>(ResolveType resolveType)
@@ -35,7 +35,7 @@ namespace Fenrivia.SmartDownloader.Injection
 
         public void RegisterType<TBase, TDerived>(ResolveType resolveType) where TDerived : TBase
         {
-            registeries.Types[typeof(TBase)] = new TypeCacheHolder(typeof(TDerived), resolveType);
+            registries.Types[typeof(TBase)] = new TypeCacheHolder(typeof(TDerived), resolveType);
         }
 
         /// <summary>
@@ -45,15 +45,15 @@ namespace Fenrivia.SmartDownloader.Injection
         /// </summary>
         public T Resolve<T>()
         {
-            if (registeries.Types.Contains<T>())
+            if (registries.Types.Contains<T>())
             {
-                TypeCacheHolder typeCacheInfoHolder = registeries.Types[typeof(T)];
+                TypeCacheHolder typeCacheInfoHolder = registries.Types[typeof(T)];
 
                 return (T)typeCacheInfoHolder.Resolve(() => instanceFactory.CreateInstance(typeCacheInfoHolder));
             }
-            else if (registeries.Instances.Contains<T>())
+            else if (registries.Instances.Contains<T>())
             {
-                return (T)registeries.Instances[typeof(T)];
+                return (T)registries.Instances[typeof(T)];
             }
             else
             {
@@ -66,7 +66,7 @@ namespace Fenrivia.SmartDownloader.Injection
         /// </summary>
         public void Clear()
         {
-            registeries.Clear();
+            registries.Clear();
         }
     }
 }

@@ -11,10 +11,10 @@ namespace Fenrivia.SmartDownloader.Injection {
     /// </summary>
     internal class InstanceFactory {
         private const BindingFlags BINDING_FLAG = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        private readonly Registeries registeries;
+        private readonly Registries registries;
 
-        public InstanceFactory(Registeries registeries) {
-            this.registeries = registeries;
+        public InstanceFactory(Registries registries) {
+            this.registries = registries;
         }
 
         /// <summary>
@@ -43,12 +43,12 @@ namespace Fenrivia.SmartDownloader.Injection {
                 
                 // Every parameter type must be registered as an instance or a type before any
                 // dependency is built, so a missing one fails before side effects.
-                if (!registeries.ValidateParameters(parameterInfos)) {
+                if (!registries.ValidateParameters(parameterInfos)) {
                     throw new InjectionException("Fail to load dependencies");
                 }
                 // Passing CreateInstance lets dependencies be built recursively; a cycle between
                 // types would recurse without end.
-                object[] parameters = registeries.GetParameterInstances(parameterInfos, this.CreateInstance);
+                object[] parameters = registries.GetParameterInstances(parameterInfos, this.CreateInstance);
                 
                 return selectedConstructor.Invoke(parameters);
             }
@@ -56,10 +56,10 @@ namespace Fenrivia.SmartDownloader.Injection {
 
 
         private static List<ConstructorInfo> ExtractAutoWiredConstructors(Type type) {
-            return type.GetConstructors(BINDING_FLAG).Where(FilterHasOneAuthWiredAttribute).ToList();
+            return type.GetConstructors(BINDING_FLAG).Where(FilterHasOneAutoWiredAttribute).ToList();
         }
 
-        private static bool FilterHasOneAuthWiredAttribute(ConstructorInfo c) {
+        private static bool FilterHasOneAutoWiredAttribute(ConstructorInfo c) {
             // Only counts a constructor when exactly one AutoWired attribute is found, inherited
             // ones included.
             return c.GetCustomAttributes(typeof(AutoWiredAttribute), true).Length == 1;

@@ -248,12 +248,12 @@ namespace Fenrivia.SmartDownloader.Services
         /// </summary>
         private void FilterNeedToUpdate(string destPath, ParsedData parsedData, Action<InternalResult<MetafileResponse>> callback)
         {
-            bool useStreamingAlAssets = downloadConfig.UseStreamingAssets;
+            bool useStreamingAssets = downloadConfig.UseStreamingAssets;
             LocalParsedData localParsedData = null;
 
             // The local manifest is not read when StreamingAssets is used. The check then relies
             // only on per-file tasks.
-            if (!useStreamingAlAssets)
+            if (!useStreamingAssets)
             {
                 // getting local metafile.
                 localParsedData = LocalMetafileParser.Parse(downloadDestPath, parsedData.ProjectName);
@@ -317,13 +317,13 @@ namespace Fenrivia.SmartDownloader.Services
             }
 
             // 이후 로직들은 병렬작업으로 처리한다.
-            PatchChechTaskOption patchOption = PatchChechTaskOption.DEFAULT;
-            if (useStreamingAlAssets)
+            PatchCheckTaskOption patchOption = PatchCheckTaskOption.DEFAULT;
+            if (useStreamingAssets)
             {
-                patchOption |= PatchChechTaskOption.COMPARE_WITH_STREAMING_ASSETS;
+                patchOption |= PatchCheckTaskOption.COMPARE_WITH_STREAMING_ASSETS;
                 if (PlatformUtil.IsAndroidPlatform())
                 {
-                    patchOption |= PatchChechTaskOption.COMPARE_WITH_STREAMING_ASSETS_ON_ANDROID;
+                    patchOption |= PatchCheckTaskOption.COMPARE_WITH_STREAMING_ASSETS_ON_ANDROID;
                     try
                     {
                         // If initialisation fails, the result is reported as a patch-check error

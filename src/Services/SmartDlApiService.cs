@@ -61,7 +61,7 @@ namespace Fenrivia.SmartDownloader.Services
 
                 var apiResult =
                     new ApiResult(
-                        apiResponse.ReleationKey,
+                        apiResponse.RelationKey,
                         apiResponse.CdnUrl,
                         apiResponse.SubCdnUrl);
 

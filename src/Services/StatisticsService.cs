@@ -93,9 +93,9 @@ namespace Fenrivia.SmartDownloader.Services
             smartDlLogInfo["doubleDownloadSpeed"] = (double)downloadSpeed;
         }
 
-        public void SetElapsedTime(long elapsedTIme)
+        public void SetElapsedTime(long elapsedTime)
         {
-            smartDlLogInfo["longTimeSpend"] = elapsedTIme;
+            smartDlLogInfo["longTimeSpend"] = elapsedTime;
         }
 
         public void SetIncremental(bool incremental)

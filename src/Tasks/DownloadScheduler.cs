@@ -33,7 +33,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
             /// new.
             /// </summary>
             public void OnProgress(bool isReceiveBytes, int downloadBytes) {
-                scheduler.OnProgresDownloadBytes(threadIndex, downloadBytes);
+                scheduler.OnProgressDownloadBytes(threadIndex, downloadBytes);
             }
 
             public void OnResend() {
@@ -67,7 +67,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
             }
         }
 
-        private void OnProgresDownloadBytes(int threadIndex, long bytes) {
+        private void OnProgressDownloadBytes(int threadIndex, long bytes) {
             if (bytes > 0) {
                 var downFileInfo = ProgressService.Instance.GetFileDownInfo(threadIndex);
                 // Keeps the highest byte count seen, so a lower report after a resend cannot move

@@ -19,7 +19,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
 
         private const int FILE_STREAM_BUFFER_SIZE = 8 * 1024;
         
-        private PatchChechTaskOption checkOption;
+        private PatchCheckTaskOption checkOption;
         
         public bool? FutureResult => promise.Result;
         
@@ -34,7 +34,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
         public PatchCheckTask(string destPath,
                               MetafilePatchInfo metafileInfo,
                               string projectName,
-                              PatchChechTaskOption option) {
+                              PatchCheckTaskOption option) {
             this.promise = new AwaitablePromise<bool?>();
             this.DestPath = destPath;
             this.MetafileInfo = metafileInfo;
@@ -55,9 +55,9 @@ namespace Fenrivia.SmartDownloader.Tasks {
             try {
                 // When bundled assets are checked, a matching bundled copy makes the downloaded
                 // copy unnecessary.
-                if (checkOption.HasFlag(PatchChechTaskOption.COMPARE_WITH_STREAMING_ASSETS)) {
+                if (checkOption.HasFlag(PatchCheckTaskOption.COMPARE_WITH_STREAMING_ASSETS)) {
                     var basePath = PathUtil.Combine(MetafileInfo.RootPath, MetafileInfo.FileName);
-                    if (checkOption.HasFlag(PatchChechTaskOption.COMPARE_WITH_STREAMING_ASSETS_ON_ANDROID)) {
+                    if (checkOption.HasFlag(PatchCheckTaskOption.COMPARE_WITH_STREAMING_ASSETS_ON_ANDROID)) {
                         promise.SetComplete(CheckAndroidStreamingAssets(basePath, targetPath));
                     } else {
                         promise.SetComplete(CheckStreamingAssets(basePath, targetPath));

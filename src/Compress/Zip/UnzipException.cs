@@ -22,7 +22,7 @@ namespace Fenrivia.SmartDownloader.Compress.Zip
         internal static UnzipException LocalFileParsingException =>
             new UnzipException("Fail to parse zip entry(Local File)");
 
-        internal static UnzipException NoDefalteException =>
+        internal static UnzipException NoDeflateException =>
             new UnzipException("Zip entry doesn't use defalte algorithm");
 
         public UnzipException(string message) : base(message)

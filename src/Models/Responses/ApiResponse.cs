@@ -15,7 +15,7 @@ namespace Fenrivia.SmartDownloader.Models.Responses
         public int    Code         { get; } = -1;
         public string Message      { get; }
 
-        public string ReleationKey     => GetStringOrNull("relationKey");
+        public string RelationKey     => GetStringOrNull("relationKey");
         public string CdnUrl           => GetStringOrNull("cdnUrl");
         public string SubCdnUrl        => GetStringOrNull("subCdnUrl");
         public bool   HasHeader        { get; }

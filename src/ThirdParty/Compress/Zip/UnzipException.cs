@@ -13,7 +13,7 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip {
         internal static UnzipException EndCentralDirectoryParsingException => new UnzipException("Fail to parse zip file metadata(End Of Central Directory)");
         internal static UnzipException CentralDirectoryParsingException => new UnzipException("Fail to parse zip entry metadata(Central Directory))");
         internal static UnzipException LocalFileParsingException => new UnzipException("Fail to parse zip entry(Local File)");
-        internal static UnzipException NoDefalteException => new UnzipException("Zip entry doesn't use defalte algorithm");
+        internal static UnzipException NoDeflateException => new UnzipException("Zip entry doesn't use defalte algorithm");
 
         public UnzipException(string message) : base(message) {
         }

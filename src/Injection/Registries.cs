@@ -7,9 +7,9 @@ namespace Fenrivia.SmartDownloader.Injection {
     /// <summary>
     /// Holds two lookups keyed by Type: prebuilt instances and type holders that build on demand.
     /// </summary>
-    internal class Registeries {
+    internal class Registries {
 
-        internal interface IRegistery<TValue> {
+        internal interface IRegistry<TValue> {
             bool Contains<TKey>();
             bool Contains(Type type);
             TValue this[Type type] { get; set; }
@@ -19,7 +19,7 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// Maps a type to its holder; reading an unregistered type throws instead of returning
         /// null.
         /// </summary>
-        private class _TypeRegistery : IRegistery<TypeCacheHolder>, IDisposable {
+        private class _TypeRegistry : IRegistry<TypeCacheHolder>, IDisposable {
 
             private readonly Dictionary<Type, TypeCacheHolder> typeDictionary = new Dictionary<Type, TypeCacheHolder>();
 
@@ -51,7 +51,7 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// <summary>
         /// Maps a type to a ready object; reading an unregistered type throws.
         /// </summary>
-        private class _InstanceRegistery : IRegistery<object>, IDisposable {
+        private class _InstanceRegistry : IRegistry<object>, IDisposable {
 
             private readonly Dictionary<Type, object> _instanceDictionary = new Dictionary<Type, object>();
 
@@ -81,14 +81,14 @@ namespace Fenrivia.SmartDownloader.Injection {
             }
         }
 
-        private readonly _TypeRegistery typeRegistery;
-        private readonly _InstanceRegistery instanceRegistery;
-        public IRegistery<TypeCacheHolder> Types { get { return this.typeRegistery; } }
-        public IRegistery<object> Instances { get { return this.instanceRegistery; } }
+        private readonly _TypeRegistry typeRegistry;
+        private readonly _InstanceRegistry instanceRegistry;
+        public IRegistry<TypeCacheHolder> Types { get { return this.typeRegistry; } }
+        public IRegistry<object> Instances { get { return this.instanceRegistry; } }
 
-        public Registeries() {
-            this.typeRegistery = new _TypeRegistery();
-            this.instanceRegistery = new _InstanceRegistery();
+        public Registries() {
+            this.typeRegistry = new _TypeRegistry();
+            this.instanceRegistry = new _InstanceRegistry();
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// </summary>
         public bool ValidateParameters(ParameterInfo[] parameterInfos) {
             return parameterInfos.Select(p => p.ParameterType).All(paramType => {
-                return instanceRegistery.Contains(paramType) || typeRegistery.Contains(paramType);
+                return instanceRegistry.Contains(paramType) || typeRegistry.Contains(paramType);
             });
         }
 
@@ -108,10 +108,10 @@ namespace Fenrivia.SmartDownloader.Injection {
             {
                 // A prebuilt instance takes precedence over a type holder registered for the same
                 // type.
-                if (instanceRegistery.Contains(pt)) {
-                    return instanceRegistery[pt];
+                if (instanceRegistry.Contains(pt)) {
+                    return instanceRegistry[pt];
                 }
-                TypeCacheHolder thHolder = typeRegistery[pt];
+                TypeCacheHolder thHolder = typeRegistry[pt];
                 // The holder decides whether the factory runs: singletons reuse their cached
                 // object, others call it each time.
                 return thHolder.Resolve(() => factory(thHolder));
@@ -122,8 +122,8 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// Empties both lookups; cached singletons inside holders go with their holders.
         /// </summary>
         public void Clear() {
-            this.typeRegistery.Dispose();
-            this.instanceRegistery.Dispose();
+            this.typeRegistry.Dispose();
+            this.instanceRegistry.Dispose();
         }
     }
 }

@@ -2,7 +2,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
     /// <summary>
     /// Task-side options for how the local files are compared before download.
     /// </summary>
-    enum PatchChechTaskOption {
+    enum PatchCheckTaskOption {
         DEFAULT = 0,
         COMPARE_WITH_STREAMING_ASSETS = 1,
         /// <summary>

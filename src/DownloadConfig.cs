@@ -117,10 +117,10 @@ namespace Fenrivia.SmartDownloader
                 else if (path.StartsWith(specifyPath, StringComparison.OrdinalIgnoreCase))
                 {
                     //下位ディレクトリであることの確認
-                    string tmp = path.Substring(specifyPath.Length);
+                    string rest = path.Substring(specifyPath.Length);
                     // A bare prefix is not enough. The next character must be '/', so sibling
                     // names that share the prefix are rejected.
-                    if (tmp[0].Equals('/'))
+                    if (rest[0].Equals('/'))
                     {
                         specifyPaths[specifyPath] = true;
                         return true;

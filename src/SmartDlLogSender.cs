@@ -70,7 +70,7 @@ namespace Fenrivia.SmartDownloader
             {
                 if (logObjectQueue.Count > 0)
                 {
-                    var tmpLogObjectQueue = new List<LogObject>();
+                    var logObjectsToSend = new List<LogObject>();
                     for (var i = 0; i < LOG_PER_INTERVAL_SECONDS; i++)
                     {
                         if (logObjectQueue.Count <= 0)
@@ -79,15 +79,15 @@ namespace Fenrivia.SmartDownloader
                         }
 
                         var logObject = logObjectQueue.Dequeue();
-                        tmpLogObjectQueue.Add(logObject);
+                        logObjectsToSend.Add(logObject);
                     }
 
                     // The send is started but not awaited. The wait below sets the pace, not the
                     // send.
-                    sender.SendBulkAsync(this, tmpLogObjectQueue);
+                    sender.SendBulkAsync(this, logObjectsToSend);
                     
                     SmartDlLogger.Trace(()=>
-                        $"SendLogs:Send[{tmpLogObjectQueue.Count}] Remain[{logObjectQueue.Count}]");
+                        $"SendLogs:Send[{logObjectsToSend.Count}] Remain[{logObjectQueue.Count}]");
                 }
 
                 yield return new WaitForSecondsRealtime(INTERVAL_SECONDS);

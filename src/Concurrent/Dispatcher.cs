@@ -50,15 +50,15 @@ namespace Fenrivia.SmartDownloader.Concurrent
             {
                 for (int i = 0; i < TASK_PER_FRAME; ++i)
                 {
-                    Action kv;
-                    if (!queue.TryDequeue(out kv))
+                    Action job;
+                    if (!queue.TryDequeue(out job))
                     {
                         break;
                     }
 
-                    if (kv != null)
+                    if (job != null)
                     {
-                        kv();
+                        job();
                     }
                 }
             }

@@ -111,10 +111,10 @@ namespace Fenrivia.SmartDownloader.Injection {
                 if (instanceRegistry.Contains(pt)) {
                     return instanceRegistry[pt];
                 }
-                TypeCacheHolder thHolder = typeRegistry[pt];
+                TypeCacheHolder holder = typeRegistry[pt];
                 // The holder decides whether the factory runs: singletons reuse their cached
                 // object, others call it each time.
-                return thHolder.Resolve(() => factory(thHolder));
+                return holder.Resolve(() => factory(holder));
             }).ToArray();
         }
 

@@ -432,20 +432,20 @@ namespace Fenrivia.SmartDownloader.Services
                 // 로컬 메타파일에 정보가 있지만 서버 메타파일에는 정보가 없는 경우는 삭제한다.
                 foreach (string name in localFiles)
                 {
-                    MetafilePatchInfo tmp = null;
-                    if (uploadData.FileList.ContainsKey(name) == false && localData.FileList.TryGetValue(name, out tmp))
+                    MetafilePatchInfo localFileInfo = null;
+                    if (uploadData.FileList.ContainsKey(name) == false && localData.FileList.TryGetValue(name, out localFileInfo))
                     {
                         // The file is deleted only when the record removal succeeds, so disk and
                         // record stay in step.
                         if (localData.Remove(name))
                         {
-                            string filePath = PathUtil.ToFilePath(downloadDestPath, projectName, tmp.RootPath, tmp.FileName);
+                            string filePath = PathUtil.ToFilePath(downloadDestPath, projectName, localFileInfo.RootPath, localFileInfo.FileName);
                             if (File.Exists(filePath))
                             {
                                 File.Delete(filePath);
                             }
 
-                            deletedRoots.Add(tmp.RootPath);
+                            deletedRoots.Add(localFileInfo.RootPath);
 
                             modified = true;
                         }

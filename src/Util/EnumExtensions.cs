@@ -17,9 +17,9 @@ namespace Fenrivia.SmartDownloader.Util
                 throw new ArgumentException("The checked flag is not from the same type as the checked variable.");
             }
 
-            ulong num = Convert.ToUInt64(variable);
-            ulong num2 = Convert.ToUInt64(value);
-            return (num & num2) == num2;
+            ulong variableBits = Convert.ToUInt64(variable);
+            ulong flagBits = Convert.ToUInt64(value);
+            return (variableBits & flagBits) == flagBits;
         }
     }
 }

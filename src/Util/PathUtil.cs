@@ -53,9 +53,9 @@ namespace Fenrivia.SmartDownloader.Util
         /// </summary>
         public static string Combine(string root, params string[] paths)
         {
-            var paths2 = paths.Select(p => p.Replace('/', Path.DirectorySeparatorChar))
+            var segments = paths.Select(p => p.Replace('/', Path.DirectorySeparatorChar))
                 .Select(p => p.Trim(Path.DirectorySeparatorChar));
-            return paths2.Aggregate(root, Path.Combine);
+            return segments.Aggregate(root, Path.Combine);
         }
 
         /// <summary>

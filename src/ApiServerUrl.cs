@@ -14,7 +14,7 @@ namespace Fenrivia.SmartDownloader
         /// </summary>
         internal static string Of(string url, string appKey, string serviceName)
         {
-            return UrlUtil.Combine(url, new string[] { "/smartdl/v1.5/appkeys/", appKey, "services", serviceName, "service-info" });
+            return UrlUtil.Combine(url, "/smartdl/v1.5/appkeys/", appKey, "services", serviceName, "service-info");
         }
     }
 }

@@ -50,10 +50,10 @@ namespace Fenrivia.SmartDownloader
             DownloaderInjectModule.Instance.Register(config);
 
             SmartDlService.Instance.CheckDownload(appkey, serviceName, downPath, config,
-                (result =>
+                result =>
                 {
                     callback?.Invoke(result);
-                }));
+                });
         }
 
         /// <summary>

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using Fenrivia.SmartDownloader.Models.LogNCrash;
 using Fenrivia.SmartDownloader.Network;
 using UnityEngine;
-using System.Collections.Generic;
 using Fenrivia.SmartDownloader.DeviceInfo;
-using Fenrivia.SmartDownloader.Models.LogNCrash;
 using Fenrivia.SmartDownloader.ThirdParty.Json;
 
 namespace Fenrivia.SmartDownloader
@@ -39,7 +37,7 @@ namespace Fenrivia.SmartDownloader
                     GameObject.DontDestroyOnLoad(gameObject);
                 }
 
-                return SmartDlLogSender.instance;
+                return instance;
             }
         }
 

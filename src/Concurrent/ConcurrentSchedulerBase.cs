@@ -38,7 +38,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
         {
             if (threadCount <= 0)
             {
-                throw new ArgumentException(string.Format("Invalid {0} parameter : {1}", "threadCount", threadCount));
+                throw new ArgumentException($"Invalid {nameof(threadCount)} parameter : {threadCount}");
             }
 
             this.threadCount = threadCount;

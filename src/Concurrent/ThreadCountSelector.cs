@@ -26,7 +26,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
         /// </summary>
         public int GetPlatformThreadCount(int fixedThreadCount = -1)
         {
-            var threadCount = 0;
+            int threadCount;
             
             if (fixedThreadCount >= 1)
             {

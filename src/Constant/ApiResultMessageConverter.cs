@@ -87,22 +87,22 @@ namespace Fenrivia.SmartDownloader.Constant
         internal static string Success()
         {
             // Produces "(Success)(Success to download)".
-            return $"({ResultType.Success.ToString()}){"("}{SuccessMessage})";
+            return $"({ResultType.Success})({SuccessMessage})";
         }
 		internal static string SuccessNoDiff()
 		{
-			return $"({ResultType.Success.ToString()}){"("}{SuccessNoDiffMessage})";
+			return $"({ResultType.Success})({SuccessNoDiffMessage})";
 		}
 		
 		internal static string Fail(ResultCategory category, string message)
         {
-			return $"({ResultType.Fail.ToString()})({category.ToString()})({message})";
+			return $"({ResultType.Fail})({category})({message})";
 		}
 
 		internal static string Fail(ResultCategory category, string message, string innerCause)
 		{
 			// A null innerCause is written as "cause is undefined" rather than left empty.
-			return $"({ResultType.Fail.ToString()})({category.ToString()})({message})({innerCause ?? "cause is undefined"})";
+			return $"({ResultType.Fail})({category})({message})({innerCause ?? "cause is undefined"})";
 		}
 	}
 }

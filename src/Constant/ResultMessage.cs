@@ -39,7 +39,7 @@ namespace Fenrivia.SmartDownloader.Constant
         public static string ApiResultCodeMessage(int code, string serverMessage)
         {
             ApiResultCode resultCode = (ApiResultCode)code;
-            var message = string.Empty;
+            string message;
             if (resultCode == ApiResultCode.SUCCESS)
             {
                 return "Success";

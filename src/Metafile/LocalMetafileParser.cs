@@ -20,7 +20,7 @@ namespace Fenrivia.SmartDownloader.Metafile
         /// </summary>
         public static LocalParsedData Parse(string path, string projectName)
         {
-            string contents = null;
+            string contents;
 
             string savePath = PathUtil.Combine(PathUtil.Combine(path, projectName, METAFILE_NAME));
             try

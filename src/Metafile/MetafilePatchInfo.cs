@@ -44,9 +44,9 @@ namespace Fenrivia.SmartDownloader.Metafile
         public override string ToString()
         {
             return "RootPath: " + RootPath + ", FileName: " + FileName + ", "
-                + string.Format("{0}: {1}, ", "FileSize", FileSize)
-                + string.Format("{0}: {1}, ", "FileCompSize", FileCompSize) + "FileVersion: " + FileVersion + ", "
-                + string.Format("{0}: {1}", "FileCheckSum", FileCheckSum);
+                + $"{nameof(FileSize)}: {FileSize}, "
+                + $"{nameof(FileCompSize)}: {FileCompSize}, " + "FileVersion: " + FileVersion + ", "
+                + $"{nameof(FileCheckSum)}: {FileCheckSum}";
         }
     }
 }

@@ -27,8 +27,8 @@ namespace Fenrivia.SmartDownloader.Metafile
         public override string ToString()
         {
             return "ProjectName: " + ProjectName + ", PublishDate: " + PublishDate + ", "
-                + string.Format("{0}: {1}, ", "TotalFileCount", TotalFileCount)
-                + string.Format("{0}: {1}", "PatchInfoList", PatchInfoList?.Count);
+                + $"{nameof(TotalFileCount)}: {TotalFileCount}, "
+                + $"{nameof(PatchInfoList)}: {PatchInfoList?.Count}";
         }
 
         private long CalculateOccupyBytesPerFile(MetafilePatchInfo patchinfo)

@@ -38,7 +38,7 @@ namespace Fenrivia.SmartDownloader.Network
             logObject.CustomFields["projectVersion"] = "1.7.0.0";
             logObject.CustomFields["logSource"] = "sdk";
             logObject.CustomFields["logVersion"] = "v2";
-            logObject.CustomFields["sdkVersion"] = "1.7.0.0";
+            logObject.CustomFields["sdkVersion"] = SdkVersion.VERSION;
             logObject.CustomFields["logType"] = logObject.LogType.ToString().ToLower();
 
             // NOTHING marks statistics logs, which carry no level field.

@@ -26,12 +26,12 @@ namespace Fenrivia.SmartDownloader.Network
         public          override float   Progress        => request?.downloadProgress ?? (IsDone && IsSuccess ? 1f : 0f);
         public          override long    DownloadedBytes => (long?)request?.downloadedBytes ?? 0;
         private         bool             HasInnerException => innerException != null;
-        protected       override bool    IsDoneDownload    => (HasInnerException) || (request?.isDone ?? false);
+        protected       override bool    IsDoneDownload    => HasInnerException || (request?.isDone ?? false);
         /// <summary>
         /// Counts as failed while no request exists.
         /// </summary>
-        protected       override bool    IsSuccessDownload => (!HasInnerException) && (!(request?.IsError() ?? true));
-        protected       override string  ErrorDownload    => (HasInnerException)? innerException?.Message : (request?.error);
+        protected       override bool    IsSuccessDownload => !HasInnerException && !(request?.IsError() ?? true);
+        protected       override string  ErrorDownload    => HasInnerException ? innerException?.Message : request?.error;
         protected       override ResultCode? ErrorCodeWhenDownload { get; set; } = null;
 
         public UWRequest(DownloadUrl url, string path, int resendCount) : base(url, Injector.Instance.Resolve<IPlatformTimeout>(), resendCount)

@@ -86,7 +86,7 @@ namespace Fenrivia.SmartDownloader.Platform
             using (var apkStream = File.OpenRead(apkPath))
             using (var apkFile = ZipFile.Read(apkStream))
             {
-                foreach (var entry in apkFile.ExtractEntries(method => method != 0))
+                foreach (var entry in apkFile.ExtractEntries(method => method != ZipFile.COMPRESSION_METHOD_NO_COMPRESSION))
                 {
                     var filename = entry.FileName;
                     // Directory entries are skipped.

@@ -108,7 +108,7 @@ namespace Fenrivia.SmartDownloader.Services
                 if (!IsInsideDirectory(targetPath, destPath))
                 {
                     var pathException = new IOException("Path is outside the download folder: " + destPath);
-                    SmartDlLogSender.EnqueueErrorLog(TAG, "Invalid patch file path", pathException, new System.Collections.Generic.Dictionary<string, string>() { { "path", destPath } });
+                    SmartDlLogSender.EnqueueErrorLog(TAG, "Invalid patch file path", pathException, new Dictionary<string, string>() { { "path", destPath } });
                     callback?.Invoke(new DownloadResult(ResultCode.ERROR_FILE_INITIALIZE, false, ConstantResultMessage.FileError(pathException)));
                     return false;
                 }
@@ -161,7 +161,7 @@ namespace Fenrivia.SmartDownloader.Services
                 return true;
             }
 
-            SmartDlLogSender.EnqueueErrorLog(TAG, "Fail to create directory", createFolderException, new System.Collections.Generic.Dictionary<string, string>() { { "path", path } });
+            SmartDlLogSender.EnqueueErrorLog(TAG, "Fail to create directory", createFolderException, new Dictionary<string, string>() { { "path", path } });
             callback?.Invoke(new DownloadResult(ResultCode.ERROR_FILE_INITIALIZE, false, ConstantResultMessage.FileError(createFolderException)));
 
             return false;

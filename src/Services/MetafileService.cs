@@ -367,8 +367,8 @@ namespace Fenrivia.SmartDownloader.Services
             Dictionary<string, MetafilePatchInfo> fileList = uploadData.FileList;
             Dictionary<string, MetafilePatchInfo> localFileList = localData.FileList;
 
-            MetafilePatchInfo uploadFileInfo = null;
-            MetafilePatchInfo localFileInfo = null;
+            MetafilePatchInfo uploadFileInfo;
+            MetafilePatchInfo localFileInfo;
 
             Dictionary<string, MetafilePatchInfo> newFileList = new Dictionary<string, MetafilePatchInfo>();
 

@@ -73,7 +73,7 @@ namespace Fenrivia.SmartDownloader.Services
                 }
                 // For example, 250 of 1000 bytes gives 25. It returns 0 when the total is unknown
                 // or zero, so it never divides by zero.
-                return TotalWillDownloadBytes > 0 ? (float)((CurrentDownloadedBytes / TotalWillDownloadBytes) * 100) : 0;
+                return TotalWillDownloadBytes > 0 ? (float)(CurrentDownloadedBytes / TotalWillDownloadBytes * 100) : 0;
             }
         }
 
@@ -81,7 +81,7 @@ namespace Fenrivia.SmartDownloader.Services
         {
             get
             {
-                float elapsedSecTime = (float)ElapsedTimeFromStart / 1000F;
+                float elapsedSecTime = ElapsedTimeFromStart / 1000F;
                 return elapsedSecTime > 0 ? (float)(CurrentDownloadedBytes / elapsedSecTime) : 0;
             }
         }

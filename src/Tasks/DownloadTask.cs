@@ -99,8 +99,7 @@ namespace Fenrivia.SmartDownloader.Tasks {
             Request.Dispose();
             // Progress moves by the compressed size from the metafile, not by the bytes actually
             // received.
-            var chunkSize = PatchInfo.FileCompSize;
-            ProgressService.Instance.AddCurrentDownloadBytes(chunkSize);
+            ProgressService.Instance.AddCurrentDownloadBytes(PatchInfo.FileCompSize);
             CompleteDownload();
         }
 

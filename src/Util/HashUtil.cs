@@ -17,7 +17,7 @@ namespace Fenrivia.SmartDownloader.Util
             }
 
             var md5 = new MD5CryptoServiceProvider();
-            var bytes = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(input));
+            var bytes = md5.ComputeHash(Encoding.Default.GetBytes(input));
             var result = new StringBuilder();
             foreach (var b in bytes)
             {

@@ -185,7 +185,7 @@ namespace Fenrivia.SmartDownloader.Compress.Zip
             _stream.Seek(_eocd.OffsetStartCentralDirectory, SeekOrigin.Begin);
 
             var directories = new List<CentralDirectoryFileHeader>();
-            while (_reader.ReadUInt32() == 0x02014b50u)
+            while (_reader.ReadUInt32() == CentralDirectoryFileHeader.Signature)
             {
                 directories.Add(CentralDirectoryFileHeader.Read(_reader));
             }

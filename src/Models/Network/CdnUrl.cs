@@ -42,7 +42,6 @@ namespace Fenrivia.SmartDownloader.Models.Network
         /// </summary>
         public void FailOver()
         {
-            CdnUrlFailOverType type = FailOverType;
             if (CurrentUrlType == CdnUrlType.MAIN)
             {
                 if (!String.IsNullOrEmpty(subUrl))

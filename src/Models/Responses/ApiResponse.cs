@@ -31,9 +31,9 @@ namespace Fenrivia.SmartDownloader.Models.Responses
             {
                 JsonData header = json["header"];
                 // These casts throw if the header lacks these keys or holds other types.
-                this.IsSuccessful = ((bool)header["isSuccessful"]);
-                this.Code = ((int)header["resultCode"]);
-                this.Message = ((string)header["resultMessage"]);
+                this.IsSuccessful = (bool)header["isSuccessful"];
+                this.Code = (int)header["resultCode"];
+                this.Message = (string)header["resultMessage"];
             }
         }
 

@@ -137,16 +137,16 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip
         public override string ToString()
         {
             return
-                $"{"MadeVersion"}: {MadeVersion}, " +
-                $"{"NeedVersion"}: {NeedVersion}, " +
-                $"{"Flag"}: {Flag}, " +
-                $"{"Method"}: {Method}, " +
-                $"{"LastModifyTime"}: {LastModifyTime}, " +
-                $"{"LastModifyDate"}: {LastModifyDate}, " +
-                $"{"Crc"}: {Crc}, " +
-                $"{"CompressionSize"}: {CompressionSize}, " +
-                $"{"UncompressionSize"}: {UncompressionSize}, " +
-                $"{"RelativeOffset"}: {RelativeOffset}, " +
+                $"{nameof(MadeVersion)}: {MadeVersion}, " +
+                $"{nameof(NeedVersion)}: {NeedVersion}, " +
+                $"{nameof(Flag)}: {Flag}, " +
+                $"{nameof(Method)}: {Method}, " +
+                $"{nameof(LastModifyTime)}: {LastModifyTime}, " +
+                $"{nameof(LastModifyDate)}: {LastModifyDate}, " +
+                $"{nameof(Crc)}: {Crc}, " +
+                $"{nameof(CompressionSize)}: {CompressionSize}, " +
+                $"{nameof(UncompressionSize)}: {UncompressionSize}, " +
+                $"{nameof(RelativeOffset)}: {RelativeOffset}, " +
                 "FileName: " + FileName;
         }
     }

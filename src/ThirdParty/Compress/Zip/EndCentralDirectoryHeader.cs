@@ -99,13 +99,13 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip
         {
 
             return
-                $"{"NumOfThisDisk"}: {NumOfThisDisk}, " +
-                $"{"PositionStartCentralDir"}: {PositionStartCentralDir}, " +
-                $"{"NumberOfCentralDirectory"}: {NumberOfCentralDirectory}, " +
-                $"{"TotalNumOfCentralDirectoryRecords"}: {TotalNumOfCentralDirectoryRecords}, " +
-                $"{"SizeOfCentralDirectory"}: {SizeOfCentralDirectory}, " +
-                $"{"OffsetStartCentralDirectory"}: {OffsetStartCentralDirectory}, " +
-                $"{"Comment"}: {Comment}";
+                $"{nameof(NumOfThisDisk)}: {NumOfThisDisk}, " +
+                $"{nameof(PositionStartCentralDir)}: {PositionStartCentralDir}, " +
+                $"{nameof(NumberOfCentralDirectory)}: {NumberOfCentralDirectory}, " +
+                $"{nameof(TotalNumOfCentralDirectoryRecords)}: {TotalNumOfCentralDirectoryRecords}, " +
+                $"{nameof(SizeOfCentralDirectory)}: {SizeOfCentralDirectory}, " +
+                $"{nameof(OffsetStartCentralDirectory)}: {OffsetStartCentralDirectory}, " +
+                $"{nameof(Comment)}: {Comment}";
         }
     }
 }

@@ -120,7 +120,7 @@ namespace Fenrivia.SmartDownloader.ThirdParty.Compress.Zip {
 
             var centralDirectoryFileHeaders = new List<CentralDirectoryFileHeader>();
             // Headers are read until the next four bytes are not the central directory signature.
-            while (_reader.ReadUInt32() == 0x2014b50u) {
+            while (_reader.ReadUInt32() == CentralDirectoryFileHeader.Signature) {
                 centralDirectoryFileHeaders.Add(CentralDirectoryFileHeader.Read(_reader));
             }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.AccessControl;
-using Fenrivia.SmartDownloader.Metafile;
 
 namespace Fenrivia.SmartDownloader
 {

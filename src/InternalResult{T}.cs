@@ -1,6 +1,3 @@
-using System.Dynamic;
-using Fenrivia.SmartDownloader;
-
 namespace Fenrivia.SmartDownloader {
     /// <summary>
     /// Wraps an internal outcome with its code, optional message and payload. Success covers both

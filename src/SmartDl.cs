@@ -1,9 +1,4 @@
-using Fenrivia.SmartDownloader.Injection;
-using Fenrivia.SmartDownloader.Models.Network;
-using Fenrivia.SmartDownloader.Network;
-using Fenrivia.SmartDownloader.DeviceInfo;
 using Fenrivia.SmartDownloader.Services;
-using Fenrivia.SmartDownloader.Util;
 
 namespace Fenrivia.SmartDownloader
 {

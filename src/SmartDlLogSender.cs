@@ -1,4 +1,3 @@
-using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using Fenrivia.SmartDownloader.Models.LogNCrash;
 using Fenrivia.SmartDownloader.Network;
 using UnityEngine;
 using Fenrivia.SmartDownloader.DeviceInfo;
-using Fenrivia.SmartDownloader.ThirdParty.Json;
 
 namespace Fenrivia.SmartDownloader
 {

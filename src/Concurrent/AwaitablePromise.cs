@@ -1,5 +1,3 @@
-using System;
-
 namespace Fenrivia.SmartDownloader.Concurrent
 {
     internal abstract class AwaitablePromiseBase : AwaitableBase

@@ -1,5 +1,3 @@
-using System;
-
 namespace Fenrivia.SmartDownloader.Injection
 {
     internal class Injector

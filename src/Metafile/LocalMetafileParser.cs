@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Fenrivia.SmartDownloader.Util;
-using Fenrivia.SmartDownloader.ThirdParty.Json;
 
 namespace Fenrivia.SmartDownloader.Metafile
 {

@@ -2,7 +2,6 @@ using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Fenrivia.SmartDownloader.Util;
 using Fenrivia.SmartDownloader.ThirdParty.Json;
 
 namespace Fenrivia.SmartDownloader.Metafile

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using Fenrivia.SmartDownloader.DeviceInfo;
 using Fenrivia.SmartDownloader.Models.LogNCrash;
-using Fenrivia.SmartDownloader.Network.Rest;
 using Fenrivia.SmartDownloader.Services;
-using Fenrivia.SmartDownloader.ThirdParty.Json;
 using Fenrivia.SmartDownloader.Util;
 using UnityEngine;
 

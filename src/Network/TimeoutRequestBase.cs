@@ -7,7 +7,6 @@ using UnityEngine;
 using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.Injection;
 using Fenrivia.SmartDownloader.Models.Network;
-using Fenrivia.SmartDownloader.Network;
 using Fenrivia.SmartDownloader.Util;
 using Fenrivia.SmartDownloader.Services;
 

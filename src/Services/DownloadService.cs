@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Fenrivia.SmartDownloader.Concurrent;
-using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.Metafile;
 using Fenrivia.SmartDownloader.Models.Network;
 using Fenrivia.SmartDownloader.Network;

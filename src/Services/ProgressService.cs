@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fenrivia.SmartDownloader.Concurrent;
-using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.Metafile;
 using Fenrivia.SmartDownloader.Util;
 

@@ -1,6 +1,5 @@
 using System.Text;
 using Fenrivia.SmartDownloader.Constant;
-using Fenrivia.SmartDownloader.Models.Network;
 using Fenrivia.SmartDownloader.Models.Responses;
 using Fenrivia.SmartDownloader.Network.Rest;
 using Fenrivia.SmartDownloader.ThirdParty.Json;

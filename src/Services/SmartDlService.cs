@@ -3,8 +3,6 @@ using System.Linq;
 using Fenrivia.SmartDownloader.Constant;
 using Fenrivia.SmartDownloader.DeviceInfo;
 using Fenrivia.SmartDownloader.Injection;
-using Fenrivia.SmartDownloader.Network;
-using Fenrivia.SmartDownloader.Tasks;
 using Fenrivia.SmartDownloader.Util;
 using Fenrivia.SmartDownloader.Models.Network;
 using Fenrivia.SmartDownloader.Metafile;

@@ -7,8 +7,6 @@ using Fenrivia.SmartDownloader.Injection;
 using Fenrivia.SmartDownloader.Models.LogNCrash;
 using Fenrivia.SmartDownloader.Network;
 using Fenrivia.SmartDownloader.Tasks;
-using Fenrivia.SmartDownloader.ThirdParty.Json;
-using Fenrivia.SmartDownloader.Services;
 
 namespace Fenrivia.SmartDownloader.Services
 {

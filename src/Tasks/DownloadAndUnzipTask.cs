@@ -1,5 +1,4 @@
 using System;
-using Fenrivia.SmartDownloader.Concurrent;
 using Fenrivia.SmartDownloader.Metafile;
 using Fenrivia.SmartDownloader.Services;
 

@@ -1,5 +1,4 @@
 using System;
-using Fenrivia.SmartDownloader.Models.Network;
 
 namespace Fenrivia.SmartDownloader.Tasks {
     /// <summary>

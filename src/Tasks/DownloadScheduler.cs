@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Fenrivia.SmartDownloader.Concurrent;
 using Fenrivia.SmartDownloader.Constant;
-using Fenrivia.SmartDownloader.Models.Network;
 using Fenrivia.SmartDownloader.Network;
 using Fenrivia.SmartDownloader.Services;
 

@@ -3,7 +3,6 @@ using Fenrivia.SmartDownloader.Metafile;
 using Fenrivia.SmartDownloader.Models.Network;
 using Fenrivia.SmartDownloader.Network;
 using Fenrivia.SmartDownloader.Services;
-using Fenrivia.SmartDownloader.Util;
 
 namespace Fenrivia.SmartDownloader.Tasks {
     internal class DownloadTask : TaskBase {

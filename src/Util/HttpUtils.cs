@@ -1,5 +1,4 @@
 using System.Net;
-using UnityEngine.Networking;
 
 namespace Fenrivia.SmartDownloader.Util
 {

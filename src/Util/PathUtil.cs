@@ -1,8 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using Fenrivia.SmartDownloader;
-using UnityEngine;
 
 namespace Fenrivia.SmartDownloader.Util
 {

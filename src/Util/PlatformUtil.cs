@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using RuntimePlatform = UnityEngine.RuntimePlatform;
 
 namespace Fenrivia.SmartDownloader.Util

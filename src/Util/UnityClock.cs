@@ -1,4 +1,3 @@
-using Fenrivia.SmartDownloader.Injection;
 using UnityEngine;
 
 namespace Fenrivia.SmartDownloader.Util

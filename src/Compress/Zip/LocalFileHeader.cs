@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using Fenrivia.SmartDownloader.Compress.Zlib;
 
 namespace Fenrivia.SmartDownloader.Compress.Zip
 {

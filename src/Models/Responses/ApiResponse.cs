@@ -1,5 +1,4 @@
 using LitJson;
-using Fenrivia.SmartDownloader.ThirdParty.Json;
 
 namespace Fenrivia.SmartDownloader.Models.Responses
 {

@@ -77,7 +77,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
                 {
                     // A free slot is found before a task is dequeued, so a task is only taken when
                     // it can be placed at once.
-                    var index = threadPool.CanThreadIndex;
+                    var index = threadPool.EmptyThreadIndex;
                     if (index == -1)
                     {
                         break;

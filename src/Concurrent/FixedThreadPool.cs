@@ -56,7 +56,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
         /// 비어있는 스레드의 Index.
         /// -1 일 경우 모든 스레드가 task 를 할당받은 상태.
         /// </summary>
-        public int CanThreadIndex
+        public int EmptyThreadIndex
         {
             // Returns the lowest empty slot. Slots are only freed in GetCompleteTasks.
             get
@@ -83,7 +83,7 @@ namespace Fenrivia.SmartDownloader.Concurrent
         {
             var wrappedTask = taskPool.Get();
             wrappedTask.Set(threadIndex, task, future);
-            // The caller must pass an index from CanThreadIndex; an occupied slot would be
+            // The caller must pass an index from EmptyThreadIndex; an occupied slot would be
             // overwritten.
             tasks[threadIndex] = wrappedTask;
         }

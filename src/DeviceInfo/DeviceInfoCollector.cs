@@ -38,17 +38,17 @@ namespace Fenrivia.SmartDownloader.DeviceInfo
                     {
                         return string.Empty;
                     }
-                    string localhost = string.Empty;
+                    string ipv4Address = string.Empty;
                     foreach (IPAddress ip in ips)
                     {
                         if (ip.AddressFamily == AddressFamily.InterNetwork)
                         {
-                            localhost = ip.ToString();
+                            ipv4Address = ip.ToString();
                             break;
                         }
                     }
 
-                    return localhost;
+                    return ipv4Address;
                 }
                 catch
                 {

@@ -19,7 +19,7 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// Maps a type to its holder; reading an unregistered type throws instead of returning
         /// null.
         /// </summary>
-        private class _TypeRegistry : IRegistry<TypeCacheHolder>, IDisposable {
+        private class TypeRegistry : IRegistry<TypeCacheHolder>, IDisposable {
 
             private readonly Dictionary<Type, TypeCacheHolder> typeDictionary = new Dictionary<Type, TypeCacheHolder>();
 
@@ -51,7 +51,7 @@ namespace Fenrivia.SmartDownloader.Injection {
         /// <summary>
         /// Maps a type to a ready object; reading an unregistered type throws.
         /// </summary>
-        private class _InstanceRegistry : IRegistry<object>, IDisposable {
+        private class InstanceRegistry : IRegistry<object>, IDisposable {
 
             private readonly Dictionary<Type, object> _instanceDictionary = new Dictionary<Type, object>();
 
@@ -81,14 +81,14 @@ namespace Fenrivia.SmartDownloader.Injection {
             }
         }
 
-        private readonly _TypeRegistry typeRegistry;
-        private readonly _InstanceRegistry instanceRegistry;
+        private readonly TypeRegistry typeRegistry;
+        private readonly InstanceRegistry instanceRegistry;
         public IRegistry<TypeCacheHolder> Types { get { return this.typeRegistry; } }
         public IRegistry<object> Instances { get { return this.instanceRegistry; } }
 
         public Registries() {
-            this.typeRegistry = new _TypeRegistry();
-            this.instanceRegistry = new _InstanceRegistry();
+            this.typeRegistry = new TypeRegistry();
+            this.instanceRegistry = new InstanceRegistry();
         }
 
         /// <summary>

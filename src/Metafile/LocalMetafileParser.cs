@@ -21,7 +21,7 @@ namespace Fenrivia.SmartDownloader.Metafile
         {
             string contents;
 
-            string savePath = PathUtil.Combine(PathUtil.Combine(path, projectName, METAFILE_NAME));
+            string savePath = PathUtil.Combine(path, projectName, METAFILE_NAME);
             try
             {
                 contents = File.ReadAllText(savePath);
